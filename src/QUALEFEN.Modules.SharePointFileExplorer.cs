@@ -151,7 +151,9 @@ namespace QUALEFEN.Modules.SharePointFileExplorer {
                             }
                             else {
                                 // Profile values are stored encrypted, so they are decrypted
-                                // before being used to connect.
+                                // before being used to connect. A later session has no domain
+                                // yet, and the explorer's content provider reads it from there.
+                                TempSPDomian = objSPDomain;
                                 BindSPInformation(DecryptInformation(username), DecryptInformation(password.ToString()), objSPDomain, objSelectedSPUrl);
                             }
                         }
@@ -171,13 +173,11 @@ namespace QUALEFEN.Modules.SharePointFileExplorer {
                     panelUserInformation.Visible = true;
                     panelFileExplorer.Visible = false;
                     tbHintMessage.Text = "Error happened...\n" + ex.Message;
-                    if (TempCredential.ContainsKey(UserInfo.Username)) {
-                        if (TempCredential[UserInfo.Username]) {
-                            tbModuleUserName.Text = DecryptInformation(TempSPUserName[UserInfo.Username]);
-                            // Clearing the flag means the next load asks for credentials again
-                            // instead of retrying the same session values.
-                            TempCredential = null;
-                        }
+                    if (TempCredential.ContainsKey(UserInfo.Username) && TempCredential[UserInfo.Username]) {
+                        tbModuleUserName.Text = DecryptInformation(TempSPUserName[UserInfo.Username]);
+                        // Clearing the flag means the next load asks for credentials again
+                        // instead of retrying the same session values.
+                        TempCredential = null;
                     }
                     else {
                         tbModuleUserName.Text = DecryptInformation(UserInfo.Profile.GetPropertyValue("SPUserName"));

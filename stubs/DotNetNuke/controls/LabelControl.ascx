@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="DotNetNuke.UI.UserControls.LabelControl" %>
+<%-- Stand-in for DotNetNuke's label control. --%>
