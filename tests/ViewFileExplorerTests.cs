@@ -22,17 +22,13 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.Tests
         }
 
         /// <summary>
-        /// Opens the page until it shows the marker: the host restarts when its web.config changes.
+        /// Changes the host's web.config and opens the page once the host has restarted.
         /// </summary>
-        private static PortalClient OpenWhenShown(string marker)
+        private static PortalClient OpenWithWebConfig(string webConfig, string settings)
         {
-            for (int attempt = 0; ; attempt++)
-            {
-                PortalClient page = new PortalClient(NewPortalUser());
-                if (page.Html.Contains(marker) || attempt == 20)
-                    return page;
-                Thread.Sleep(500);
-            }
+            File.WriteAllText(webConfig, settings);
+            Thread.Sleep(3000);
+            return new PortalClient(NewPortalUser());
         }
 
         [Fact]
@@ -42,13 +38,12 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.Tests
             string settings = File.ReadAllText(webConfig);
             try
             {
-                File.WriteAllText(webConfig, settings.Replace("key=\"SP_DOMAIN\"", "key=\"SP_DOMAIN_LEFT_OUT\""));
-                Assert.Equal("Module needs to be set first...\nPlease contact Administrator to set it", OpenWhenShown("Module needs").HintMessage);
+                PortalClient page = OpenWithWebConfig(webConfig, settings.Replace("key=\"SP_DOMAIN\"", "key=\"SP_DOMAIN_LEFT_OUT\""));
+                Assert.Equal("Module needs to be set first...\nPlease contact Administrator to set it", page.HintMessage);
             }
             finally
             {
-                File.WriteAllText(webConfig, settings);
-                OpenWhenShown(FORMSHOWN);
+                OpenWithWebConfig(webConfig, settings);
             }
         }
 

@@ -147,8 +147,6 @@ namespace Telerik.Web.UI
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            if (string.IsNullOrEmpty(Configuration.ContentProviderTypeName))
-                return;
             _provider = (FileBrowserContentProvider)Activator.CreateInstance(Type.GetType(Configuration.ContentProviderTypeName, true),
                 Context, Configuration.SearchPatterns, Configuration.ViewPaths, Configuration.UploadPaths, Configuration.DeletePaths, string.Empty, string.Empty);
             if (Posted("open") != null)
@@ -213,11 +211,6 @@ namespace Telerik.Web.UI
         protected override void Render(HtmlTextWriter writer)
         {
             writer.Write("<div id=\"{0}\" class=\"RadFileExplorer RadFileExplorer_{1}\"><p class=\"rfeSkin\">Skin: {1}</p>", ClientID, HttpUtility.HtmlEncode(Skin));
-            if (_provider == null)
-            {
-                writer.Write("</div>");
-                return;
-            }
             if (!string.IsNullOrEmpty(_message))
                 writer.Write("<p class=\"rfeMessage\">{0}</p>", HttpUtility.HtmlEncode(_message));
 
