@@ -58,7 +58,7 @@ namespace SharePointStandIn
         /// </summary>
         public static string Map(string url)
         {
-            string path = Uri.UnescapeDataString(url.Contains("://") ? new Uri(url).AbsolutePath : url);
+            string path = url.Contains("://") ? Uri.UnescapeDataString(new Uri(url).AbsolutePath) : url;
             if (path.StartsWith(Url + "/"))
                 path = path.Substring(Url.Length);
             return Path.Combine(Store, path.Trim('/'));

@@ -1,1 +1,2 @@
 <%@ WebService Language="C#" Class="SharePointStandIn.Copy" %>
+<%-- Stand-in for a SharePoint site's Copy web service. --%>
