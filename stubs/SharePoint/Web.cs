@@ -16,15 +16,9 @@ namespace SharePointStandIn
         /// <summary>
         /// The web's server-relative URL, such as "/sites/demo".
         /// </summary>
-        public static string Url
-        {
-            get { return HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/'); }
-        }
+        public static readonly string Url = HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/');
 
-        public static string Store
-        {
-            get { return Path.GetFullPath(Path.Combine(HttpRuntime.AppDomainAppPath, ConfigurationManager.AppSettings["StoreFolder"])); }
-        }
+        public static readonly string Store = Path.GetFullPath(Path.Combine(HttpRuntime.AppDomainAppPath, ConfigurationManager.AppSettings["StoreFolder"]));
 
         /// <summary>
         /// Library folder names, in order.
