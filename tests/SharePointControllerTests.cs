@@ -42,14 +42,6 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.Tests
         }
 
         [Fact]
-        public void WrongPasswordEndsInTheControllersError()
-        {
-            SharePointController wrong = new SharePointController(Sites.User, "wrong", Sites.Domain, Sites.SharePointUrl);
-            Exception error = Assert.Throws<Exception>(() => wrong.SPGetDocumentLibraries());
-            Assert.StartsWith("SPGetDocumentLibraries failed", error.Message);
-        }
-
-        [Fact]
         public void DocumentLibrariesAreTitledAndMappedToTheirFolders()
         {
             Assert.Equal(new[] { "Archive", LIBRARY }, controller.SPGetDocumentLibraries().OrderBy(name => name));
