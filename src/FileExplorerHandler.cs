@@ -1,12 +1,15 @@
 using System;
 using System.Web;
+using DotNetNuke.Entities.Host;
+using DotNetNuke.Security;
 using QUALEFEN.Modules.SharePointFileExplorer.SharePoint;
 
 namespace QUALEFEN.Modules.SharePointFileExplorer
 {
     /// <summary>
     /// Sends a library file as a download. The path parameter is the one that
-    /// SPContentProvider.GetItemUrl builds: site URL|||file's site-relative path|||user|||password|||domain.
+    /// SPContentProvider.GetItemUrl builds: site URL|||file's site-relative path|||user|||password|||domain,
+    /// with the user and password encrypted as the module keeps them.
     /// </summary>
     public class FileExplorerHandler : IHttpHandler
     {
@@ -23,7 +26,8 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
             string[] parts = context.Request.QueryString["path"].Split(new string[] { "|||" }, StringSplitOptions.None);
             string sharepointUrl = parts[0];
             string fileRelativePath = parts[1];
-            SharePointController sharePointController = new SharePointController(parts[2], parts[3], parts[4], sharepointUrl);
+            PortalSecurity portalSecurity = new PortalSecurity();
+            SharePointController sharePointController = new SharePointController(portalSecurity.Decrypt(Host.GUID, parts[2]), portalSecurity.Decrypt(Host.GUID, parts[3]), parts[4], sharepointUrl);
             byte[] file = sharePointController.SPGetFileContent(sharepointUrl + fileRelativePath);
 
             context.Response.ContentType = "application/octet-stream";

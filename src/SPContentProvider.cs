@@ -404,8 +404,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
 
         private string GetItemUrl(string path)
         {
-            PortalSecurity portalSecurity = new PortalSecurity();
-            path = path + "|||" + portalSecurity.Decrypt(Host.GUID, EncryptSPUserName) + "|||" + portalSecurity.Decrypt(Host.GUID, EncryptSPPassword) + "|||" + SessionedSPDomain;
+            path = path + "|||" + EncryptSPUserName + "|||" + EncryptSPPassword + "|||" + SessionedSPDomain;
             string encoded = Context.Server.UrlEncode(path);
             return string.Format("{0}?path={1}", this.ItemHandlerPath, encoded);
         }

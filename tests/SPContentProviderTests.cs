@@ -72,6 +72,8 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.Tests
             Assert.Equal(string.Empty, page.Explorer("MoveFile", path + "/renamed.txt", path + "/A/renamed.txt"));
             Assert.Equal("hello", File.ReadAllText(folder.OnDisk("/A/renamed.txt")));
             Assert.False(File.Exists(folder.OnDisk("/renamed.txt")));
+            Assert.StartsWith("MoveFile failed", page.Explorer("MoveFile", path + "/A/renamed.txt", path + "/Missing/renamed.txt"));
+            Assert.True(File.Exists(folder.OnDisk("/A/renamed.txt")));
         }
 
         [Fact]

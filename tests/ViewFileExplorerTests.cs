@@ -99,7 +99,9 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.Tests
                 PortalClient later = new PortalClient(portalUser);
                 Assert.Contains(EXPLORERSHOWN, later.Html);
                 later.Open(Sites.SharePointUrl + "Documents/" + folder.Name);
-                Assert.EndsWith("|||" + Sites.User + "|||" + Sites.Password + "|||" + Sites.Domain, HttpUtility.UrlDecode(later.FileLink("a.txt")));
+                string link = later.FileLink("a.txt");
+                Assert.EndsWith("|||" + Sites.Domain, HttpUtility.UrlDecode(link));
+                Assert.Equal(File.ReadAllBytes(folder.OnDisk("/a.txt")), later.Download(link));
             }
         }
 
@@ -149,6 +151,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.Tests
                 PortalClient page = new PortalClient(NewPortalUser());
                 page.SignIn(Sites.User, Sites.Password, false);
                 page.Open(Sites.SharePointUrl + "Documents/" + folder.Name);
+                Assert.DoesNotContain(Sites.Password, HttpUtility.UrlDecode(page.FileLink("a.txt")));
                 Assert.Equal(File.ReadAllBytes(folder.OnDisk("/a.txt")), page.Download(page.FileLink("a.txt")));
             }
         }

@@ -400,8 +400,8 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
                     if (fileFullPath.Contains(folderPath + fileName))
                     {
                         FileInfo fileInfo = new FileInfo();
-                        string fileAuthor = xRowList.Item(i).OuterXml.Contains("ows_Author") ? xRowList.Item(i).Attributes["ows_Author"].Value : "";
-                        if (fileAuthor.Contains("#")) fileAuthor = fileAuthor.Substring(fileAuthor.LastIndexOf('#') + 1);
+                        string fileModifiedBy = xRowList.Item(i).OuterXml.Contains("ows_Editor") ? xRowList.Item(i).Attributes["ows_Editor"].Value : "";
+                        if (fileModifiedBy.Contains("#")) fileModifiedBy = fileModifiedBy.Substring(fileModifiedBy.LastIndexOf('#') + 1);
 
                         fileInfo.FileID = xRowList.Item(i).OuterXml.Contains("ows_ID") ? xRowList.Item(i).Attributes["ows_ID"].Value : "";
                         fileInfo.FileBaseName = xRowList.Item(i).OuterXml.Contains("ows_BaseName") ? xRowList.Item(i).Attributes["ows_BaseName"].Value : "";
@@ -409,10 +409,9 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
                         fileInfo.FileExtension = xRowList.Item(i).OuterXml.Contains("ows_DocIcon") ? xRowList.Item(i).Attributes["ows_DocIcon"].Value : "";
                         fileInfo.FileLastModificationTime = xRowList.Item(i).OuterXml.Contains("ows_Modified") ? xRowList.Item(i).Attributes["ows_Modified"].Value : "";
                         fileInfo.FileCreatedTime = xRowList.Item(i).OuterXml.Contains("ows_Created") ? xRowList.Item(i).Attributes["ows_Created"].Value : "";
-                        // Note the double underscore: this reads a different field from the
-                        // ows_Author value placed in FileModifiedBy below.
+                        // Note the double underscore: this reads a different field from ows_Author.
                         fileInfo.FileAuthor = xRowList.Item(i).OuterXml.Contains("ows__Author") ? xRowList.Item(i).Attributes["ows__Author"].Value : "";
-                        fileInfo.FileModifiedBy = fileAuthor;
+                        fileInfo.FileModifiedBy = fileModifiedBy;
                         fileInfo.FileRelativePath = folderPath + fileName;
                         fileInfo.FileFakeRelativePath = folderPathFinal + fileName;                        
                         // A row without ows_FileSizeDisplay parses "" and throws FormatException,
@@ -488,8 +487,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
             FieldInformation fieldInformation = new FieldInformation();
             FieldInformation[] fieldInformations = new FieldInformation[] { fieldInformation };
             byte[] content = new byte[fileContent.Length];
-            // A single Read call, whose return value is ignored, supplies the content.
-            fileContent.Read(content, 0, Convert.ToInt32(fileContent.Length));
+            fileContent.CopyTo(new MemoryStream(content));
             CopyResult result1 = new CopyResult();
             CopyResult result2 = new CopyResult();
             CopyResult[] results = new CopyResult[] { result1, result2 };
@@ -675,7 +673,8 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
             try
             {
                 uint copyResult = CopyService.CopyIntoItemsLocal(copyFromUrl, copyToUrls, out results);
-                if (copyResult == 0)
+                // A zero return can still carry per-destination errors, as in SPUploadFile.
+                if (copyResult == 0 && Array.TrueForAll(results, res => res.ErrorMessage == null))
                     return;
                 else
                     throw new Exception("SPCopyFileLocal failed");

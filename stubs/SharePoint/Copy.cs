@@ -30,13 +30,14 @@ namespace SharePointStandIn
         }
 
         /// <summary>
-        /// Copies on the server; 0 when every destination was written.
+        /// Copies on the server; as with CopyIntoItems, a failed destination shows only in its
+        /// result.
         /// </summary>
         [WebMethod]
         public uint CopyIntoItemsLocal(string SourceUrl, string[] DestinationUrls, out CopyResult[] Results)
         {
             Results = Array.ConvertAll(DestinationUrls, destination => Run(destination, () => File.Copy(Web.Map(SourceUrl), Web.Map(destination), true)));
-            return Array.TrueForAll(Results, result => result.ErrorMessage == null) ? 0u : 1u;
+            return 0;
         }
 
         private static CopyResult Run(string destination, Action copy)
