@@ -49,7 +49,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer {
             protected TextBox tbHintMessage;
         #endregion
 
-        #region encrpyt
+        #region encrypt
             /// <summary>
             /// The host GUID is the key for both encrypting and decrypting, so changing it makes
             /// every stored profile credential undecryptable.
@@ -59,7 +59,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer {
         #endregion
 
         #region used for information switch in sessions 
-            public string TempSPDomian {
+            public string TempSPDomain {
                 get {
                     if (Session["TempSPDomain"] != null) 
                         return (string)Session["TempSPDomain"];
@@ -153,7 +153,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer {
                                 // Profile values are stored encrypted, so they are decrypted
                                 // before being used to connect. A later session has no domain
                                 // yet, and the explorer's content provider reads it from there.
-                                TempSPDomian = objSPDomain;
+                                TempSPDomain = objSPDomain;
                                 BindSPInformation(DecryptInformation(username), DecryptInformation(password.ToString()), objSPDomain, objSelectedSPUrl);
                             }
                         }
@@ -299,7 +299,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer {
                     UserInfo.Profile.SetProfileProperty("SPUserName", EncryptInformation(tbModuleUserName.Text.TrimEnd()));
                     UserInfo.Profile.SetProfileProperty("SPPassword", EncryptInformation(tbModulePassword.Text.TrimEnd()));
                     UserController.UpdateUser(PortalId, UserInfo);
-                    TempSPDomian = (string)Settings["SP_DOMAIN"];
+                    TempSPDomain = (string)Settings["SP_DOMAIN"];
                 }
                 else {
                     objCredential.Clear();
@@ -312,7 +312,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer {
                     TempCredential = objCredential;
                     TempSPUserName = objSPUserName;
                     TempSPPassword = objSPPassword;
-                    TempSPDomian = (string)Settings["SP_DOMAIN"];
+                    TempSPDomain = (string)Settings["SP_DOMAIN"];
                 }
                 // Redirecting to the same URL makes a fresh GET, so Page_Load reads the newly
                 // stored credentials and a refresh does not post the form again.

@@ -61,7 +61,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
             get { return this._sessionedSPDomain; }
         }
 
-        public SharePointController SharePointContorller
+        public SharePointController SharePointController
         {
             get
             {
@@ -82,7 +82,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
             {
                 if (_documentLibraryDictionary == null)
                 {
-                    _documentLibraryDictionary = SharePointContorller.SPGetDocumentLibraryProperties();
+                    _documentLibraryDictionary = SharePointController.SPGetDocumentLibraryProperties();
                 }
                 return _documentLibraryDictionary;
             }
@@ -133,7 +133,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
                 path += "/";
 
             string documentLibraryName = GetDocumentLibraryName(path);
-            List<string> folders = SharePointContorller.SPGetFolders(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], ProcessRelativePath(path));
+            List<string> folders = SharePointController.SPGetFolders(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], ProcessRelativePath(path));
             if (folders.Contains(name))
                 return name + " already exists...";
 
@@ -143,7 +143,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
 
             try
             {
-                SharePointContorller.SPCreateFolder(folderPath);
+                SharePointController.SPCreateFolder(folderPath);
                 return string.Empty;
             }
             catch (Exception ex)
@@ -184,8 +184,8 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
                 relativePath = relativePath.TrimEnd('/');
 
             string documentLibraryName = GetDocumentLibraryName(path);
-            List<string> files = SharePointContorller.SPGetFiles(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], relativePath);
-            List<string> subfolders = SharePointContorller.SPGetFolders(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], relativePath);
+            List<string> files = SharePointController.SPGetFiles(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], relativePath);
+            List<string> subfolders = SharePointController.SPGetFolders(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], relativePath);
 
             if (files.Count > 0 || subfolders.Count > 0)
             {
@@ -195,7 +195,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
             {
                 try
                 {
-                    SharePointContorller.SPDeleteFolder(relativePath);
+                    SharePointController.SPDeleteFolder(relativePath);
                     return string.Empty;
                 }
                 catch (Exception ex)
@@ -209,7 +209,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
         {
             try
             {
-                SharePointContorller.SPDeleteFile(GetDocumentLibraryName(path), (SharePointUrl + ProcessRelativePath(path)).TrimEnd('/'));
+                SharePointController.SPDeleteFile(GetDocumentLibraryName(path), (SharePointUrl + ProcessRelativePath(path)).TrimEnd('/'));
                 return string.Empty;
             }
             catch (Exception ex)
@@ -222,7 +222,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
         {
             try
             {
-                byte[] file = SharePointContorller.SPGetFileContent((SharePointUrl + ProcessRelativePath(url)).TrimEnd('/'));
+                byte[] file = SharePointController.SPGetFileContent((SharePointUrl + ProcessRelativePath(url)).TrimEnd('/'));
                 if (file != null)
                     return new MemoryStream(file);
                 else
@@ -274,14 +274,14 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
                 if (sourcePath == newDirPath)
                 {
                     string newFileName = newPath.Substring(newPath.LastIndexOf('/') + 1);
-                    SharePointContorller.SPRenameFile(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], sourceDirUrl, newFileName);
+                    SharePointController.SPRenameFile(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], sourceDirUrl, newFileName);
                     return string.Empty;
                 }
                 else
                 {
                     string[] desDirUrls = { (SharePointUrl + ProcessRelativePath(newPath)).TrimEnd('/') };
-                    SharePointContorller.SPCopyFileLocal(sourceDirUrl, desDirUrls);
-                    SharePointContorller.SPDeleteFile(documentLibraryName, sourceDirUrl);
+                    SharePointController.SPCopyFileLocal(sourceDirUrl, desDirUrls);
+                    SharePointController.SPDeleteFile(documentLibraryName, sourceDirUrl);
                     return string.Empty;
                 }
             }
@@ -313,13 +313,13 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
                         return dirName + " already exists...";
                     else
                     {
-                        SharePointContorller.SPRenameFolder(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], SharePointUrl + relativePath, newDirName);
+                        SharePointController.SPRenameFolder(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], SharePointUrl + relativePath, newDirName);
                         return string.Empty;
                     }
                 }
                 else
                 {
-                    SharePointContorller.SPMoveFolderLocal(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], dirName,
+                    SharePointController.SPMoveFolderLocal(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], dirName,
                         SharePointUrl + sourceDir, SharePointUrl + newDir);
                     return string.Empty;
                 }
@@ -338,7 +338,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
                 return sourceFileUrl.Substring(sourceFileUrl.LastIndexOf('/') + 1) + " already exists...";
             try
             {
-                SharePointContorller.SPCopyFileLocal(sourceFileUrl, desFileUrls);
+                SharePointController.SPCopyFileLocal(sourceFileUrl, desFileUrls);
                 return string.Empty;
             }
             catch (Exception ex)
@@ -368,7 +368,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
             {
                 try
                 {
-                    SharePointContorller.SPCopyFolderLocal(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], dirName,
+                    SharePointController.SPCopyFolderLocal(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], dirName,
                         SharePointUrl + sourceDir, SharePointUrl + newDir);
                     return string.Empty;
                 }
@@ -391,7 +391,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
             List<FileInfo> fileInfos = new List<FileInfo>();
 
             string documentLibraryName = GetDocumentLibraryName(path);
-            fileInfos = SharePointContorller.SPGetFileInfos(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], ProcessRelativePath(path));
+            fileInfos = SharePointController.SPGetFileInfos(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], ProcessRelativePath(path));
             foreach (FileInfo fileInfo in fileInfos)
             {
                 FileItem file = new FileItem(fileInfo.FileName, fileInfo.FileExtension, fileInfo.FileSize, fileInfo.FileFakeRelativePath, GetItemUrl(SharePointUrl + "|||" + fileInfo.FileRelativePath), string.Empty, GetPermissions());
@@ -419,7 +419,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
         {
             List<DirectoryItem> childDirectories = new List<DirectoryItem>();
             string documentLibraryName = GetDocumentLibraryName(path);
-            List<FolderInfo> folderInfos = SharePointContorller.SPGetFolderInfos(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], ProcessRelativePath(path));
+            List<FolderInfo> folderInfos = SharePointController.SPGetFolderInfos(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], ProcessRelativePath(path));
 
             foreach (FolderInfo folderInfo in folderInfos)
             {
@@ -457,7 +457,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
             string relativePath = ProcessRelativePath(path);
             try
             {
-                SharePointContorller.SPUploadFile(SharePointUrl + relativePath, name, file.InputStream);
+                SharePointController.SPUploadFile(SharePointUrl + relativePath, name, file.InputStream);
                 return string.Empty;
             }
             catch (Exception ex)
