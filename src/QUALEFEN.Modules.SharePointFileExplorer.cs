@@ -154,7 +154,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer {
                                 // before being used to connect. A later session has no domain
                                 // yet, and the explorer's content provider reads it from there.
                                 TempSPDomain = objSPDomain;
-                                BindSPInformation(DecryptInformation(username), DecryptInformation(password.ToString()), objSPDomain, objSelectedSPUrl);
+                                BindSPInformation(DecryptInformation(username), DecryptInformation(password), objSPDomain, objSelectedSPUrl);
                             }
                         }
                         else {
@@ -267,7 +267,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer {
             private void RemoveGridColumn(string uniqueName) {
                 // The Safe lookup returns null instead of throwing, so the column is removed only
                 // when it already exists.
-                if (!Object.Equals(fileExplorerSP.Grid.Columns.FindByUniqueNameSafe(uniqueName), null)) {
+                if (fileExplorerSP.Grid.Columns.FindByUniqueNameSafe(uniqueName) != null) {
                     fileExplorerSP.Grid.Columns.Remove(fileExplorerSP.Grid.Columns.FindByUniqueName(uniqueName));
                 }
             }
@@ -320,7 +320,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer {
             }
 
             private string EncryptInformation(string information) {
-                return portalSecurity.Encrypt(encryptionKey, information); ;
+                return portalSecurity.Encrypt(encryptionKey, information);
             }
 
             private string DecryptInformation(string information) {

@@ -388,10 +388,9 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
         private FileItem[] GetChildFiles(string path)
         {
             List<FileItem> childFiles = new List<FileItem>();
-            List<FileInfo> fileInfos = new List<FileInfo>();
 
             string documentLibraryName = GetDocumentLibraryName(path);
-            fileInfos = SharePointController.SPGetFileInfos(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], ProcessRelativePath(path));
+            List<FileInfo> fileInfos = SharePointController.SPGetFileInfos(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], ProcessRelativePath(path));
             foreach (FileInfo fileInfo in fileInfos)
             {
                 FileItem file = new FileItem(fileInfo.FileName, fileInfo.FileExtension, fileInfo.FileSize, fileInfo.FileFakeRelativePath, GetItemUrl(SharePointUrl + "|||" + fileInfo.FileRelativePath), string.Empty, GetPermissions());

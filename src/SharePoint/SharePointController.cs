@@ -249,7 +249,6 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
         /// </summary>
         private XmlNode SPGetItems(string documentLibraryName, string folderPath, string itemType)
         {
-            XmlNode nodes = null;
             XmlDocument xd = new XmlDocument();
             XmlNode query = xd.CreateNode(XmlNodeType.Element, "Query", "");
             XmlNode viewFields = xd.CreateNode(XmlNodeType.Element, "ViewFields", "");            
@@ -269,8 +268,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
                                  "</Where>";
             try
             {
-                nodes = ListsService.GetListItems(documentLibraryName, null, query, viewFields, null, queryOptions, null);
-                return nodes;
+                return ListsService.GetListItems(documentLibraryName, null, query, viewFields, null, queryOptions, null);
             }
             catch
             {
@@ -460,8 +458,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
         /// </summary>
         public byte[] SPGetFileContent(string fileAbsoluteUrl)
         {
-            FieldInformation fieldInformation = new FieldInformation();
-            FieldInformation[] fields = new FieldInformation[] { fieldInformation };
+            FieldInformation[] fields = new FieldInformation[] { new FieldInformation() };
             try
             {
                 byte[] attachmentContents;
@@ -484,13 +481,10 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
             if (!folderAbsolutePath.EndsWith("/"))
                 folderAbsolutePath += "/";
             string[] destinationUrls = new string[] { folderAbsolutePath + fileName };
-            FieldInformation fieldInformation = new FieldInformation();
-            FieldInformation[] fieldInformations = new FieldInformation[] { fieldInformation };
+            FieldInformation[] fieldInformations = new FieldInformation[] { new FieldInformation() };
             byte[] content = new byte[fileContent.Length];
             fileContent.CopyTo(new MemoryStream(content));
-            CopyResult result1 = new CopyResult();
-            CopyResult result2 = new CopyResult();
-            CopyResult[] results = new CopyResult[] { result1, result2 };
+            CopyResult[] results = new CopyResult[] { new CopyResult(), new CopyResult() };
             try
             {
                 // The source URL is a single space because the content comes from the byte array,
@@ -596,7 +590,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
             if (folderParentPath.StartsWith("/")) folderParentPath = folderParentPath.TrimStart('/');
             List<FolderInfo> folderInfos = SPGetFolderInfos(documentLibraryName, documentLibraryViewName, folderParentPath);
             FolderInfo folder = folderInfos.FindAll(info => info.FolderName == folderOldName).FirstOrDefault();
-            if (!object.Equals(folder, null))
+            if (folder != null)
             {
                 XmlDocument xd = new XmlDocument();
                 XmlNode documentLibraryAndViewProperties = ListsService.GetListAndView(documentLibraryName, "");
@@ -632,7 +626,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
             if (fileParentPath.StartsWith("/")) fileParentPath = fileParentPath.TrimStart('/');
             List<FileInfo> fileInfoCollection = SPGetFileInfos(documentLibraryName, documentLibraryViewName, fileParentPath);
             FileInfo file = fileInfoCollection.FindAll(info => info.FileName == fileOldName).FirstOrDefault();
-            if (!object.Equals(file, null))
+            if (file != null)
             {
                 XmlDocument xd = new XmlDocument();
                 XmlNode documentLibraryAndViewProperties = ListsService.GetListAndView(documentLibraryName, "");
@@ -667,9 +661,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
         /// </summary>
         public void SPCopyFileLocal(string copyFromUrl, string[] copyToUrls)
         {
-            CopyResult result1 = new CopyResult();
-            CopyResult result2 = new CopyResult();
-            CopyResult[] results = new CopyResult[] { result1, result2 };
+            CopyResult[] results = new CopyResult[] { new CopyResult(), new CopyResult() };
             try
             {
                 uint copyResult = CopyService.CopyIntoItemsLocal(copyFromUrl, copyToUrls, out results);
