@@ -268,20 +268,19 @@ namespace QUALEFEN.Modules.SharePointFileExplorer
             #endregion
             try
             {
-                string newUrl = SharePointUrl + ProcessRelativePath(path);
-                string sourceDirUrl = newUrl.TrimEnd('/');
+                string sourceFileUrl = (SharePointUrl + ProcessRelativePath(path)).TrimEnd('/');
                 string documentLibraryName = GetDocumentLibraryName(path);
                 if (sourcePath == newDirPath)
                 {
                     string newFileName = newPath.Substring(newPath.LastIndexOf('/') + 1);
-                    SharePointController.SPRenameFile(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], sourceDirUrl, newFileName);
+                    SharePointController.SPRenameFile(documentLibraryName, DocumentLibraryDictionary[documentLibraryName], sourceFileUrl, newFileName);
                     return string.Empty;
                 }
                 else
                 {
-                    string[] desDirUrls = { (SharePointUrl + ProcessRelativePath(newPath)).TrimEnd('/') };
-                    SharePointController.SPCopyFileLocal(sourceDirUrl, desDirUrls);
-                    SharePointController.SPDeleteFile(documentLibraryName, sourceDirUrl);
+                    string[] desFileUrls = { (SharePointUrl + ProcessRelativePath(newPath)).TrimEnd('/') };
+                    SharePointController.SPCopyFileLocal(sourceFileUrl, desFileUrls);
+                    SharePointController.SPDeleteFile(documentLibraryName, sourceFileUrl);
                     return string.Empty;
                 }
             }

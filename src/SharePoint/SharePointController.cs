@@ -30,9 +30,9 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
         private string _sharepointPassword;
         private string _sharepointDomain;
         private string _sharepointUrl;
-        private QUALEFEN.Modules.SharePointFileExplorer.WSLists.Lists _listsService;
-        private QUALEFEN.Modules.SharePointFileExplorer.WSCopy.Copy _copyService;
-        private QUALEFEN.Modules.SharePointFileExplorer.WSDws.Dws _dwsService;
+        private Lists _listsService;
+        private Copy _copyService;
+        private Dws _dwsService;
         private NetworkCredential _sharepointNetworkCredential;
 
 
@@ -54,7 +54,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
             set { _sharepointNetworkCredential = value; }
         }
 
-        public QUALEFEN.Modules.SharePointFileExplorer.WSLists.Lists ListsService
+        public Lists ListsService
         {
             get
             {
@@ -64,7 +64,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
                     // _sharepointUrl in the rename, copy and move methods also see the trailing
                     // slash once any service has been touched.
                     if (!_sharepointUrl.EndsWith("/")) _sharepointUrl += "/";
-                    _listsService = new QUALEFEN.Modules.SharePointFileExplorer.WSLists.Lists
+                    _listsService = new Lists
                     {
                         Url = _sharepointUrl + LISTS,
                         Credentials = SharepointNetworkCredential
@@ -74,14 +74,14 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
             }
         }
 
-        public QUALEFEN.Modules.SharePointFileExplorer.WSCopy.Copy CopyService
+        public Copy CopyService
         {
             get
             {
                 if (_copyService == null)
                 {
                     if (!_sharepointUrl.EndsWith("/")) _sharepointUrl += "/";
-                    _copyService = new QUALEFEN.Modules.SharePointFileExplorer.WSCopy.Copy
+                    _copyService = new Copy
                     {
                         Url = _sharepointUrl + COPY,
                         Credentials = SharepointNetworkCredential
@@ -91,14 +91,14 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
             }
         }
 
-        public QUALEFEN.Modules.SharePointFileExplorer.WSDws.Dws DwsService
+        public Dws DwsService
         {
             get
             {
                 if (_dwsService == null)
                 {
                     if (!_sharepointUrl.EndsWith("/")) _sharepointUrl += "/";
-                    _dwsService = new QUALEFEN.Modules.SharePointFileExplorer.WSDws.Dws
+                    _dwsService = new Dws
                     {
                         Url = _sharepointUrl + DWS,
                         Credentials = SharepointNetworkCredential
