@@ -771,7 +771,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
             if (xtr.Name.Equals("Error")) return true;
             else return false;
         }
-    }
 
-    #endregion
+        #endregion
+    }
 }
