@@ -595,7 +595,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
                 XmlDocument xd = new XmlDocument();
                 XmlNode documentLibraryAndViewProperties = ListsService.GetListAndView(documentLibraryName, "");
                 string documentLibraryInternalName = documentLibraryAndViewProperties.ChildNodes[0].Attributes["Name"].Value;
-                string documentLibraryViewNameDuplicate = documentLibraryAndViewProperties.ChildNodes[1].Attributes["Name"].Value;
+                string documentLibraryViewInternalName = documentLibraryAndViewProperties.ChildNodes[1].Attributes["Name"].Value;
 
                 XmlElement updates = xd.CreateElement("Batch");
                 updates.InnerXml = "<Method ID='1' Cmd='Update'>" +
@@ -604,7 +604,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
                                         "<Field Name='BaseName'>" + System.Security.SecurityElement.Escape(newFolderName) + "</Field>" +
                                     "</Method>";
                 updates.SetAttribute("ListVersion", "1");
-                updates.SetAttribute("ViewName", documentLibraryViewNameDuplicate);
+                updates.SetAttribute("ViewName", documentLibraryViewInternalName);
                 XmlNode result = ListsService.UpdateListItems(documentLibraryInternalName, updates);
                 if (result.ChildNodes[0].ChildNodes[0].InnerText.Equals("0x00000000"))
                     return;
@@ -631,7 +631,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
                 XmlDocument xd = new XmlDocument();
                 XmlNode documentLibraryAndViewProperties = ListsService.GetListAndView(documentLibraryName, "");
                 string documentLibraryInternalName = documentLibraryAndViewProperties.ChildNodes[0].Attributes["Name"].Value;
-                string documentLibraryViewNameDuplicate = documentLibraryAndViewProperties.ChildNodes[1].Attributes["Name"].Value;
+                string documentLibraryViewInternalName = documentLibraryAndViewProperties.ChildNodes[1].Attributes["Name"].Value;
 
                 // BaseName excludes the extension, so anything from the last '.' is dropped and
                 // the server keeps the existing extension. Example: "report.v2.docx" becomes
@@ -646,7 +646,7 @@ namespace QUALEFEN.Modules.SharePointFileExplorer.SharePoint
                                         "<Field Name='BaseName'>" + System.Security.SecurityElement.Escape(newFileName) + "</Field>" +
                                     "</Method>";
                 updates.SetAttribute("ListVersion", "1");
-                updates.SetAttribute("ViewName", documentLibraryViewNameDuplicate);
+                updates.SetAttribute("ViewName", documentLibraryViewInternalName);
                 XmlNode result = ListsService.UpdateListItems(documentLibraryInternalName, updates);
                 if (result.ChildNodes[0].ChildNodes[0].InnerText.Equals("0x00000000"))
                     return;
